@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net;
 using System.Threading;
 
+using WeldeRia.MK.ECommerce.FakturaXL.Generic;
 using WeldeRia.MK.ECommerce.FakturaXL.Model;
 using WeldeRia.MK.ECommerce.Generic;
 using WeldeRia.MK.ECommerce.Generic.Formatters;

@@ -1,0 +1,7 @@
+namespace WeldeRia.MK.ECommerce.Generic.Formatters
+{
+    public interface IFormatter
+    {
+        string ToQuery(IUrlFormattable subject);
+    }
+}

@@ -1,0 +1,8 @@
+namespace WeldeRia.MK.ECommerce.Generic.Model
+{
+    public interface IOrderStatus
+    {
+        int Id { get; }
+        string Name { get; }
+    }
+}

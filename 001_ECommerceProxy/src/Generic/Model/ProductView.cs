@@ -1,0 +1,9 @@
+namespace WeldeRia.MK.ECommerce.Generic.Model
+{
+    public enum ProductView
+    {
+        ProductsOnly,
+        ProductsAndVariants,
+        VariantsOnly
+    }
+}

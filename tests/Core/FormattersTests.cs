@@ -1,0 +1,93 @@
+using System;
+using System.Collections.Generic;
+using WeldeRia.MK.ECommerce.Fakturownia;
+using WeldeRia.MK.ECommerce.Generic;
+using WeldeRia.MK.ECommerce.Generic.Formatters;
+using WeldeRia.MK.ECommerce.Generic.Model;
+using WeldeRia.MK.ECommerce.WooCommerceLegacy;
+using Xunit;
+
+namespace Backend.Tests.Core
+{
+    public class FormattersTests
+    {
+        private static PageQuery Page(int number, int size, string order = null, SortDirection direction = SortDirection.Ascending)
+        {
+            var page = new PageQuery(number, size);
+            if (order != null)
+                page.Order.Add(new SortOrder(order, direction));
+            return page;
+        }
+
+        [Fact]
+        public void WooCommerceQueryMapsSortNamesAndSkipsEmptyParts()
+        {
+            var api = new WooCommerceLegacyApi { Url = "shop.example" };
+            var page = Page(2, 10, "Date", SortDirection.Descending);
+            page.MapToApiProperties<WeldeRia.MK.ECommerce.WooCommerceLegacy.Model.Order>();
+            var filter = new FilterQuery("Name", "kubek niebieski");
+
+            Assert.Equal("/orders?page=2&per_page=10&orderby=date&order=desc&search=kubek+niebieski&status=on-hold",
+                api.MakeQuery("/orders", page, filter, null, new FilterQuery(), new QueryParameter("status", "on-hold")));
+            Assert.Equal("/orders", api.MakeQuery("/orders"));
+        }
+
+        [Fact]
+        public void FakturowniaQueryHasPeriodPageAndToken()
+        {
+            var api = new FakturowniaApi();
+            var range = new FilterQuery("from", "2026-01-01");
+            range.Filters.Add(new Filter("to", "2026-01-31"));
+
+            Assert.Equal("/invoices.json?page=3&per_page=100&period=more&date_from=2026-01-01&date_to=2026-01-31&api_token=abc",
+                api.MakeQuery("/invoices.json", Page(3, 100), range, new ApiToken("abc")));
+            Assert.Equal("/invoices.json?period=this_month", api.MakeQuery("/invoices.json", new FilterQuery()));
+        }
+
+        [Fact]
+        public void FormatterMissingForTypeIsRefused()
+        {
+            Assert.Throws<NotSupportedException>(() => new FakturowniaApi().MakeQuery("/x", new Filter("a", 1)));
+        }
+
+        [Fact]
+        public void ApiloFormattersGiveOffsetCamelCaseSortAndEqualityOnly()
+        {
+            Assert.Equal("limit=20&offset=40&sort=orderedAtDesc",
+                new WeldeRia.MK.ECommerce.Apilo.Formatters.PageQueryFormatter().ToQuery(Page(3, 20, "orderedAt", SortDirection.Descending)));
+            var filters = new FilterQuery("sku", "A 1");
+            filters.Filters.Add(new Filter("status", 1));
+            Assert.Equal("sku=A+1&status=1", new WeldeRia.MK.ECommerce.Apilo.Formatters.FilterQueryFormatter().ToQuery(filters));
+            Assert.Throws<NotSupportedException>(() =>
+                new WeldeRia.MK.ECommerce.Apilo.Formatters.FilterFormatter().ToQuery(new Filter("sku", ">", 1)));
+        }
+
+        [Fact]
+        public void ShoperFiltersAreJsonWithOperatorsAndQuotedStrings()
+        {
+            var filters = new FilterQuery("status_id", 2);
+            filters.Filters.Add(new Filter("stock.code", "$like", "K\"1%"));
+
+            Assert.Equal("filters=" + Uri.EscapeDataString("{\"status_id\":2,\"stock.code\":{\"$like\":\"K\\\"1%\"}}"),
+                new WeldeRia.MK.ECommerce.Shoper.Model.FilterQueryFormatter().ToQuery(filters), ignoreCase: true);
+            Assert.Null(new WeldeRia.MK.ECommerce.Shoper.Model.FilterQueryFormatter().ToQuery(new FilterQuery()));
+            Assert.Equal("page=2&limit=5&order=name desc",
+                new WeldeRia.MK.ECommerce.Shoper.Model.PageQueryFormatter().ToQuery(Page(2, 5, "name", SortDirection.Descending)));
+        }
+
+        [Fact]
+        public void ShopGoldQueryHasPageSizeOrderByAndSearch()
+        {
+            var formatters = new FormattersCollection(new Dictionary<Type, Func<IFormatter>>
+            {
+                { typeof(PageQuery), () => new WeldeRia.MK.ECommerce.ShopGold.Formatters.PageQueryFormatter() },
+                { typeof(FilterQuery), () => new WeldeRia.MK.ECommerce.ShopGold.Formatters.FilterQueryFormatter() },
+            });
+            var filters = new FilterQuery("Name", "a b");
+            filters.Filters.Add(new Filter("Code", "c"));
+
+            Assert.Equal("page=1&pageSize=10&orderby=orders_status_id", formatters.Format(Page(1, 10, "orders_status_id")));
+            Assert.Equal("search=a+b%2cc", formatters.Format(filters));
+        }
+    }
+}
