@@ -1,0 +1,110 @@
+// Stand-in for the servers that can't be had here: the eight platforms' APIs and the sign-in servers
+// of Allegro, Apilo and Google. One HttpListener on 127.0.0.1; every answer is computed from the store,
+// which is loaded from the data file (each platform's records in that platform's wire form).
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using Newtonsoft.Json.Linq;
+
+namespace PlatformServer
+{
+    public class PlatformServer : IDisposable
+    {
+        private readonly HttpListener listener = new HttpListener();
+        private readonly List<Func<Exchange, bool>> parts;
+
+        public PlatformServer(string dataFile, int port)
+        {
+            Store = JObject.Parse(File.ReadAllText(dataFile));
+            Url = "http://127.0.0.1:" + port;
+            listener.Prefixes.Add(Url + "/");
+            parts = new List<Func<Exchange, bool>>
+            {
+                new WooCommerce(Store["woocommerce"]).Handle,
+            };
+        }
+
+        public JObject Store { get; }
+
+        public string Url { get; }
+
+        /// <summary>A server on a free port, started, with the data file beside this program unless another is named.</summary>
+        public static PlatformServer StartOnFreePort(string dataFile = null)
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            var server = new PlatformServer(dataFile ?? Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data.json"), port);
+            server.Start();
+            return server;
+        }
+
+        public void Start()
+        {
+            listener.Start();
+            new Thread(Listen) { IsBackground = true }.Start();
+        }
+
+        private void Listen()
+        {
+            while (listener.IsListening)
+            {
+                HttpListenerContext context;
+                try
+                {
+                    context = listener.GetContext();
+                }
+                catch (Exception)
+                {
+                    return;
+                }
+                ThreadPool.QueueUserWorkItem(_ => Serve(context));
+            }
+        }
+
+        private void Serve(HttpListenerContext context)
+        {
+            var exchange = new Exchange(context);
+            try
+            {
+                lock (Store)
+                {
+                    if (!parts.Any(part => part(exchange)))
+                        exchange.Json(404, new { error = "not_found", message = "No such resource: " + exchange.Path });
+                }
+            }
+            catch (Exception e)
+            {
+                if (!exchange.Answered)
+                    exchange.Json(500, new { error = "server_error", message = e.Message });
+            }
+            exchange.Close();
+        }
+
+        public void Dispose()
+        {
+            listener.Close();
+        }
+
+        public static int Main(string[] args)
+        {
+            if (args.Length < 2)
+            {
+                Console.Error.WriteLine("PlatformServer.exe <data.json> <port>");
+                return 2;
+            }
+            using (var server = new PlatformServer(args[0], int.Parse(args[1])))
+            {
+                server.Start();
+                Console.WriteLine("Listening on " + server.Url + "/");
+                Thread.Sleep(Timeout.Infinite);
+            }
+            return 0;
+        }
+    }
+}
