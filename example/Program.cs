@@ -61,6 +61,10 @@ namespace Example
             {
                 case "woocommerce":
                     return new WeldeRia.MK.ECommerce.WooCommerceLegacy.WooCommerceLegacyApi { Url = url };
+                case "fakturaxl":
+                    return new WeldeRia.MK.ECommerce.FakturaXL.FakturaXLApi { Url = url };
+                case "fakturownia":
+                    return new WeldeRia.MK.ECommerce.Fakturownia.FakturowniaApi { Url = url };
             }
             throw new ArgumentException("Nieznana platforma: " + platform);
         }

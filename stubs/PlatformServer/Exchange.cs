@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Web;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -19,7 +20,7 @@ namespace PlatformServer
         {
             this.context = context;
             Method = context.Request.HttpMethod;
-            Path = context.Request.Url.AbsolutePath;
+            Path = Regex.Replace(context.Request.Url.AbsolutePath, "/{2,}", "/");
             Query = HttpUtility.ParseQueryString(context.Request.Url.Query);
             using (var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
                 Body = reader.ReadToEnd();

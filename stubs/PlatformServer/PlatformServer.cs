@@ -25,6 +25,8 @@ namespace PlatformServer
             parts = new List<Func<Exchange, bool>>
             {
                 new WooCommerce(Store["woocommerce"]).Handle,
+                new FakturaXL(Store["fakturaxl"]).Handle,
+                new Fakturownia(Store["fakturownia"]).Handle,
             };
         }
 

@@ -77,10 +77,10 @@ namespace WeldeRia.MK.ECommerce.Fakturownia
 
                 int firstItem = 1 + (pageQuery.PageNumber - 1) * pageQuery.PageSize;
                 int lastItem = firstItem + pageQuery.PageSize - 1;
-                int startPage = (int)Math.Floor((decimal)firstItem / 100) + 1;
-                int lastPage = (int)Math.Floor((decimal)lastItem / 100) + 1;
+                int startPage = (int)Math.Floor((decimal)(firstItem - 1) / 100) + 1;
+                int lastPage = (int)Math.Floor((decimal)(lastItem - 1) / 100) + 1;
 
-                for (var i = startPage; i < lastPage; i++)
+                for (var i = startPage; i <= lastPage; i++)
                 {
                     PageQuery page = new PageQuery() { PageNumber = i, PageSize = 100 };
                     var invoices = GetInvoices(page, filterQuery).List;
@@ -88,7 +88,7 @@ namespace WeldeRia.MK.ECommerce.Fakturownia
                         break;
                     res.AddRange(invoices);
                 }
-                return new PageResponse<IInvoice>() { Count = 0, List = res.ToArray(), Page = pageQuery.PageNumber, Pages = 0 };
+                return new PageResponse<IInvoice>() { Count = 0, List = res.Skip(firstItem - 1 - (startPage - 1) * 100).Take(pageQuery.PageSize).ToArray(), Page = pageQuery.PageNumber, Pages = 0 };
             }
             else
             {
