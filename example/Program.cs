@@ -61,6 +61,8 @@ namespace Example
             {
                 case "woocommerce":
                     return new WeldeRia.MK.ECommerce.WooCommerceLegacy.WooCommerceLegacyApi { Url = url };
+                case "shopify":
+                    return new WeldeRia.MK.ECommerce.Shopify.ShopifyApi { Url = url };
                 case "fakturaxl":
                     return new WeldeRia.MK.ECommerce.FakturaXL.FakturaXLApi { Url = url };
                 case "fakturownia":

@@ -8,6 +8,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace PlatformServer
@@ -19,7 +20,7 @@ namespace PlatformServer
 
         public PlatformServer(string dataFile, int port)
         {
-            Store = JObject.Parse(File.ReadAllText(dataFile));
+            Store = JsonConvert.DeserializeObject<JObject>(File.ReadAllText(dataFile), new JsonSerializerSettings { DateParseHandling = DateParseHandling.None });
             Url = "http://127.0.0.1:" + port;
             listener.Prefixes.Add(Url + "/");
             parts = new List<Func<Exchange, bool>>
@@ -27,6 +28,7 @@ namespace PlatformServer
                 new WooCommerce(Store["woocommerce"]).Handle,
                 new FakturaXL(Store["fakturaxl"]).Handle,
                 new Fakturownia(Store["fakturownia"]).Handle,
+                new Shopify(Store["shopify"]).Handle,
             };
         }
 
