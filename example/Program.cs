@@ -63,6 +63,8 @@ namespace Example
                     return new WeldeRia.MK.ECommerce.WooCommerceLegacy.WooCommerceLegacyApi { Url = url };
                 case "shopify":
                     return new WeldeRia.MK.ECommerce.Shopify.ShopifyApi { Url = url };
+                case "shoper":
+                    return new WeldeRia.MK.ECommerce.Shoper.ShoperApi { Url = url };
                 case "fakturaxl":
                     return new WeldeRia.MK.ECommerce.FakturaXL.FakturaXLApi { Url = url };
                 case "fakturownia":

@@ -1,9 +1,10 @@
 // Stand-in for the platforms' servers: one request and its answer, as the stand-in's parts see them.
 using System;
+using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
-using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Web;
@@ -14,17 +15,32 @@ namespace PlatformServer
 {
     public class Exchange
     {
-        private readonly HttpListenerContext context;
+        private readonly TcpClient client;
+        private readonly NetworkStream stream;
+        private readonly NameValueCollection headers = new NameValueCollection();
+        private readonly NameValueCollection responseHeaders = new NameValueCollection();
 
-        public Exchange(HttpListenerContext context)
+        /// <summary>Reads one HTTP/1.1 request: request line, headers and a body of Content-Length or chunks.</summary>
+        public Exchange(TcpClient client)
         {
-            this.context = context;
-            Method = context.Request.HttpMethod;
-            Path = Regex.Replace(context.Request.Url.AbsolutePath, "/{2,}", "/");
-            Query = HttpUtility.ParseQueryString(context.Request.Url.Query);
-            using (var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
-                Body = reader.ReadToEnd();
+            this.client = client;
+            stream = client.GetStream();
+            var lines = ReadHead().Split(new[] { "\r\n" }, StringSplitOptions.None);
+            var requestLine = lines[0].Split(' ');
+            foreach (var line in lines.Skip(1).Where(o => o.Contains(":")))
+                headers.Add(line.Substring(0, line.IndexOf(':')).Trim(), line.Substring(line.IndexOf(':') + 1).Trim());
+            Method = requestLine[0];
+            var url = new Uri("http://127.0.0.1" + requestLine[1]);
+            Target = requestLine[1];
+            Path = Regex.Replace(url.AbsolutePath, "/{2,}", "/");
+            Query = HttpUtility.ParseQueryString(url.Query);
+            if (string.Equals(Header("Expect"), "100-continue", StringComparison.OrdinalIgnoreCase))
+                Write("HTTP/1.1 100 Continue\r\n\r\n");
+            Body = Encoding.UTF8.GetString(ReadBody());
         }
+
+        /// <summary>Path and query as the request line gave them.</summary>
+        public string Target { get; }
 
         public string Method { get; }
         public string Path { get; }
@@ -33,7 +49,7 @@ namespace PlatformServer
         public int Status { get; private set; } = 404;
         public bool Answered { get; private set; }
 
-        public string Header(string name) => context.Request.Headers[name];
+        public string Header(string name) => headers[name];
 
         /// <summary>User and password of a Basic Authorization header, or null.</summary>
         public string[] BasicCredentials()
@@ -57,7 +73,7 @@ namespace PlatformServer
 
         public JToken JsonBody() => JToken.Parse(Body);
 
-        public void AddHeader(string name, string value) => context.Response.Headers[name] = value;
+        public void AddHeader(string name, string value) => responseHeaders[name] = value;
 
         public bool Json(int status, object body) => Send(status, "application/json", JsonConvert.SerializeObject(body));
 
@@ -66,10 +82,12 @@ namespace PlatformServer
             Status = status;
             Answered = true;
             var data = Encoding.UTF8.GetBytes(text ?? "");
-            context.Response.StatusCode = status;
-            context.Response.ContentType = contentType + "; charset=utf-8";
-            context.Response.ContentLength64 = data.Length;
-            context.Response.OutputStream.Write(data, 0, data.Length);
+            var head = new StringBuilder($"HTTP/1.1 {status} {HttpWorkerRequest.GetStatusDescription(status)}\r\n");
+            head.Append($"Content-Type: {contentType}; charset=utf-8\r\nContent-Length: {data.Length}\r\nConnection: close\r\n");
+            foreach (var name in responseHeaders.AllKeys)
+                head.Append($"{name}: {responseHeaders[name]}\r\n");
+            Write(head + "\r\n");
+            stream.Write(data, 0, data.Length);
             return true;
         }
 
@@ -79,7 +97,63 @@ namespace PlatformServer
             return Send(302, "text/plain", location);
         }
 
-        public void Close() => context.Response.Close();
+        public void Close()
+        {
+            stream.Flush();
+            client.Close();
+        }
+
+        private void Write(string text)
+        {
+            var data = Encoding.ASCII.GetBytes(text);
+            stream.Write(data, 0, data.Length);
+        }
+
+        private string ReadHead()
+        {
+            var head = new List<byte>();
+            while (head.Count < 4 || head[head.Count - 1] != '\n' || head[head.Count - 3] != '\n')
+            {
+                var next = stream.ReadByte();
+                if (next < 0)
+                    break;
+                head.Add((byte)next);
+            }
+            return Encoding.ASCII.GetString(head.ToArray());
+        }
+
+        private string ReadLine()
+        {
+            var line = new StringBuilder();
+            for (var next = stream.ReadByte(); next >= 0 && next != '\n'; next = stream.ReadByte())
+                line.Append((char)next);
+            return line.ToString().Trim();
+        }
+
+        private byte[] ReadBody()
+        {
+            if (string.Equals(Header("Transfer-Encoding"), "chunked", StringComparison.OrdinalIgnoreCase))
+            {
+                var body = new List<byte>();
+                for (var size = Convert.ToInt32(ReadLine(), 16); size > 0; size = Convert.ToInt32(ReadLine(), 16))
+                {
+                    body.AddRange(ReadExactly(size));
+                    ReadLine();
+                }
+                return body.ToArray();
+            }
+            int length;
+            return ReadExactly(int.TryParse(Header("Content-Length"), out length) ? length : 0);
+        }
+
+        private byte[] ReadExactly(int length)
+        {
+            var data = new byte[length];
+            for (int read = 0, got; read < length; read += got)
+                if ((got = stream.Read(data, read, length - read)) <= 0)
+                    break;
+            return data;
+        }
 
         /// <summary>Path segments after the given prefix, or null when the path does not start with it.</summary>
         public string[] Under(string prefix)

@@ -1,5 +1,5 @@
 // Stand-in for the servers that can't be had here: the eight platforms' APIs and the sign-in servers
-// of Allegro, Apilo and Google. One HttpListener on 127.0.0.1; every answer is computed from the store,
+// of Allegro, Apilo and Google. One small HTTP/1.1 server on 127.0.0.1 (a TcpListener: HttpListener refuses the bodiless POSTs that the clients send); every answer is computed from the store,
 // which is loaded from the data file (each platform's records in that platform's wire form).
 using System;
 using System.Collections.Generic;
@@ -15,26 +15,30 @@ namespace PlatformServer
 {
     public class PlatformServer : IDisposable
     {
-        private readonly HttpListener listener = new HttpListener();
+        private readonly TcpListener listener;
         private readonly List<Func<Exchange, bool>> parts;
 
         public PlatformServer(string dataFile, int port)
         {
             Store = JsonConvert.DeserializeObject<JObject>(File.ReadAllText(dataFile), new JsonSerializerSettings { DateParseHandling = DateParseHandling.None });
             Url = "http://127.0.0.1:" + port;
-            listener.Prefixes.Add(Url + "/");
+            listener = new TcpListener(IPAddress.Loopback, port);
             parts = new List<Func<Exchange, bool>>
             {
                 new WooCommerce(Store["woocommerce"]).Handle,
                 new FakturaXL(Store["fakturaxl"]).Handle,
                 new Fakturownia(Store["fakturownia"]).Handle,
                 new Shopify(Store["shopify"]).Handle,
+                new Shoper(Store["shoper"]).Handle,
             };
         }
 
         public JObject Store { get; }
 
         public string Url { get; }
+
+        /// <summary>Method, path and query of every request, in the order they came.</summary>
+        public List<string> Requests { get; } = new List<string>();
 
         /// <summary>A server on a free port, started, with the data file beside this program unless another is named.</summary>
         public static PlatformServer StartOnFreePort(string dataFile = null)
@@ -56,28 +60,29 @@ namespace PlatformServer
 
         private void Listen()
         {
-            while (listener.IsListening)
+            while (true)
             {
-                HttpListenerContext context;
+                TcpClient client;
                 try
                 {
-                    context = listener.GetContext();
+                    client = listener.AcceptTcpClient();
                 }
                 catch (Exception)
                 {
                     return;
                 }
-                ThreadPool.QueueUserWorkItem(_ => Serve(context));
+                ThreadPool.QueueUserWorkItem(_ => Serve(client));
             }
         }
 
-        private void Serve(HttpListenerContext context)
+        private void Serve(TcpClient client)
         {
-            var exchange = new Exchange(context);
+            var exchange = new Exchange(client);
             try
             {
                 lock (Store)
                 {
+                    Requests.Add(exchange.Method + " " + exchange.Target);
                     if (!parts.Any(part => part(exchange)))
                         exchange.Json(404, new { error = "not_found", message = "No such resource: " + exchange.Path });
                 }
@@ -92,7 +97,7 @@ namespace PlatformServer
 
         public void Dispose()
         {
-            listener.Close();
+            listener.Stop();
         }
 
         public static int Main(string[] args)
