@@ -65,6 +65,9 @@ namespace Example
                     return new WeldeRia.MK.ECommerce.Shopify.ShopifyApi { Url = url };
                 case "shoper":
                     return new WeldeRia.MK.ECommerce.Shoper.ShoperApi { Url = url };
+                case "baselinker":
+                    FixedHost.Route("https://api.baselinker.com/", url);
+                    return new WeldeRia.MK.ECommerce.BaseLinker.BaseLinkerApi();
                 case "fakturaxl":
                     return new WeldeRia.MK.ECommerce.FakturaXL.FakturaXLApi { Url = url };
                 case "fakturownia":

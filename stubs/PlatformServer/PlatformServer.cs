@@ -30,6 +30,7 @@ namespace PlatformServer
                 new Fakturownia(Store["fakturownia"]).Handle,
                 new Shopify(Store["shopify"]).Handle,
                 new Shoper(Store["shoper"]).Handle,
+                new BaseLinker(Store["baselinker"]).Handle,
             };
         }
 

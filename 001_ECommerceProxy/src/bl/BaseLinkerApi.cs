@@ -512,7 +512,7 @@ namespace WeldeRia.MK.ECommerce.BaseLinker
                                     }
                                 }
 
-                                if (products.Any())
+                                if (products.Any() && filterQuery.Filters.Any(o => o.Field == "Ean" || o.Field == "Sku"))
                                 {
                                     return new PageResponse<IProduct>(pageQuery, products);
                                 }
