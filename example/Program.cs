@@ -68,6 +68,8 @@ namespace Example
                 case "baselinker":
                     FixedHost.Route("https://api.baselinker.com/", url);
                     return new WeldeRia.MK.ECommerce.BaseLinker.BaseLinkerApi();
+                case "apilo":
+                    return new WeldeRia.MK.ECommerce.Apilo.ApiloApi { Url = url };
                 case "fakturaxl":
                     return new WeldeRia.MK.ECommerce.FakturaXL.FakturaXLApi { Url = url };
                 case "fakturownia":

@@ -31,6 +31,7 @@ namespace PlatformServer
                 new Shopify(Store["shopify"]).Handle,
                 new Shoper(Store["shoper"]).Handle,
                 new BaseLinker(Store["baselinker"]).Handle,
+                new Apilo(Store["apilo"]).Handle,
             };
         }
 
