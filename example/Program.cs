@@ -70,6 +70,10 @@ namespace Example
                     return new WeldeRia.MK.ECommerce.BaseLinker.BaseLinkerApi();
                 case "apilo":
                     return new WeldeRia.MK.ECommerce.Apilo.ApiloApi { Url = url };
+                case "allegro":
+                    FixedHost.Route("https://api.allegro.pl", url);
+                    FixedHost.Route("https://allegro.pl/auth/oauth", url);
+                    return new WeldeRia.MK.ECommerce.Allegro.AllegroApi();
                 case "fakturaxl":
                     return new WeldeRia.MK.ECommerce.FakturaXL.FakturaXLApi { Url = url };
                 case "fakturownia":

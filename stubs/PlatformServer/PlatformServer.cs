@@ -32,6 +32,7 @@ namespace PlatformServer
                 new Shoper(Store["shoper"]).Handle,
                 new BaseLinker(Store["baselinker"]).Handle,
                 new Apilo(Store["apilo"]).Handle,
+                new Allegro(Store["allegro"]).Handle,
             };
         }
 
