@@ -33,6 +33,7 @@ namespace PlatformServer
                 new BaseLinker(Store["baselinker"]).Handle,
                 new Apilo(Store["apilo"]).Handle,
                 new Allegro(Store["allegro"]).Handle,
+                new Google(Store["google"]).Handle,
             };
         }
 
