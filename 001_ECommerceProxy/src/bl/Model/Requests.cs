@@ -20,15 +20,12 @@ namespace WeldeRia.MK.ECommerce.BaseLinker.Model
     {
     }
 
+    /// <summary>
+    /// Filtry list produktów
+    /// </summary>
     [DataContract]
-    public class GetProductsListRequest
+    public abstract class ProductsFilterRequest
     {
-        [DataMember(Name = "storage_id")]
-        public string StorageId { get; set; }
-
-        [DataMember(Name = "page")]
-        public int Page { get; set; }
-
         [DataMember(Name = "filter_available")]
         public int? FilterAvailable { get; set; }
 
@@ -46,25 +43,20 @@ namespace WeldeRia.MK.ECommerce.BaseLinker.Model
     }
 
     [DataContract]
-    public class GetInventoryProductsListRequest
+    public class GetProductsListRequest : ProductsFilterRequest
+    {
+        [DataMember(Name = "storage_id")]
+        public string StorageId { get; set; }
+
+        [DataMember(Name = "page")]
+        public int Page { get; set; }
+    }
+
+    [DataContract]
+    public class GetInventoryProductsListRequest : ProductsFilterRequest
     {
         [DataMember(Name = "inventory_id")]
         public string InventoryId { get; set; }
-
-        [DataMember(Name = "filter_available")]
-        public int? FilterAvailable { get; set; }
-
-        [DataMember(Name = "filter_ean")]
-        public string FilterEan { get; set; }
-
-        [DataMember(Name = "filter_name")]
-        public string FilterName { get; set; }
-
-        [DataMember(Name = "filter_sku")]
-        public string FilterSku { get; set; }
-
-        [DataMember(Name = "filter_id")]
-        public string FilterId { get; set; }
     }
 
     [DataContract]
