@@ -51,28 +51,26 @@ namespace Backend.Tests.Core
         }
 
         [Fact]
-        public void ApiloFormattersGiveOffsetCamelCaseSortAndEqualityOnly()
+        public void ApiloQueryHasOffsetCamelCaseSortAndEqualityOnly()
         {
-            Assert.Equal("limit=20&offset=40&sort=orderedAtDesc",
-                new WeldeRia.MK.ECommerce.Apilo.Formatters.PageQueryFormatter().ToQuery(Page(3, 20, "orderedAt", SortDirection.Descending)));
+            var api = new WeldeRia.MK.ECommerce.Apilo.ApiloApi();
             var filters = new FilterQuery("sku", "A 1");
             filters.Filters.Add(new Filter("status", 1));
-            Assert.Equal("sku=A+1&status=1", new WeldeRia.MK.ECommerce.Apilo.Formatters.FilterQueryFormatter().ToQuery(filters));
-            Assert.Throws<NotSupportedException>(() =>
-                new WeldeRia.MK.ECommerce.Apilo.Formatters.FilterFormatter().ToQuery(new Filter("sku", ">", 1)));
+            Assert.Equal("/rest/api/orders/?limit=20&offset=40&sort=orderedAtDesc&sku=A+1&status=1",
+                api.MakeQuery("/rest/api/orders/", Page(3, 20, "orderedAt", SortDirection.Descending), filters));
+            Assert.Throws<NotSupportedException>(() => api.MakeQuery("/x", new FilterQuery { Filters = { new Filter("sku", ">", 1) } }));
         }
 
         [Fact]
-        public void ShoperFiltersAreJsonWithOperatorsAndQuotedStrings()
+        public void ShoperQueryHasJsonFiltersWithOperatorsAndQuotedStrings()
         {
+            var api = new WeldeRia.MK.ECommerce.Shoper.ShoperApi();
             var filters = new FilterQuery("status_id", 2);
             filters.Filters.Add(new Filter("stock.code", "$like", "K\"1%"));
 
-            Assert.Equal("filters=" + Uri.EscapeDataString("{\"status_id\":2,\"stock.code\":{\"$like\":\"K\\\"1%\"}}"),
-                new WeldeRia.MK.ECommerce.Shoper.Model.FilterQueryFormatter().ToQuery(filters), ignoreCase: true);
-            Assert.Null(new WeldeRia.MK.ECommerce.Shoper.Model.FilterQueryFormatter().ToQuery(new FilterQuery()));
-            Assert.Equal("page=2&limit=5&order=name desc",
-                new WeldeRia.MK.ECommerce.Shoper.Model.PageQueryFormatter().ToQuery(Page(2, 5, "name", SortDirection.Descending)));
+            Assert.Equal("orders?page=2&limit=5&order=name desc&filters=" + Uri.EscapeDataString("{\"status_id\":2,\"stock.code\":{\"$like\":\"K\\\"1%\"}}"),
+                api.MakeQuery("orders", Page(2, 5, "name", SortDirection.Descending), filters), ignoreCase: true);
+            Assert.Equal("orders?page=1&limit=50", api.MakeQuery("orders", new PageQuery(), new FilterQuery()));
         }
 
         [Fact]
