@@ -46,7 +46,6 @@ namespace PlatformServer
         public string Path { get; }
         public NameValueCollection Query { get; }
         public string Body { get; }
-        public int Status { get; private set; } = 404;
         public bool Answered { get; private set; }
 
         public string Header(string name) => headers[name];
@@ -79,7 +78,6 @@ namespace PlatformServer
 
         public bool Send(int status, string contentType, string text)
         {
-            Status = status;
             Answered = true;
             var data = Encoding.UTF8.GetBytes(text ?? "");
             var head = new StringBuilder($"HTTP/1.1 {status} {HttpWorkerRequest.GetStatusDescription(status)}\r\n");

@@ -22,8 +22,7 @@ namespace PlatformServer
 
         private readonly JToken data;
         private readonly HashSet<string> tokens = new HashSet<string>();
-        private double bucket;
-        private DateTime dripped = DateTime.Now;
+        private readonly CallBucket bucket = new CallBucket();
 
         public Shoper(JToken data)
         {
@@ -35,10 +34,8 @@ namespace PlatformServer
             var path = exchange.Under("/webapi/rest/");
             if (path == null || data == null || path.Length == 0)
                 return false;
-            bucket = Math.Max(0, bucket - 2 * (DateTime.Now - dripped).TotalSeconds) + 1;
-            dripped = DateTime.Now;
             exchange.AddHeader("X-Shop-Api-Limit", Limit.ToString());
-            exchange.AddHeader("X-Shop-Api-Calls", ((int)Math.Ceiling(bucket)).ToString());
+            exchange.AddHeader("X-Shop-Api-Calls", bucket.Drip().ToString());
 
             if (path[0] == "auth" && exchange.Method == "POST")
             {

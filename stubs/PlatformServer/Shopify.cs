@@ -17,7 +17,7 @@ namespace PlatformServer
         private static readonly string[] NotFilters = { "limit", "page_info", "status", "order", "fields" };
 
         private readonly JToken data;
-        private readonly Dictionary<string, Tuple<double, DateTime>> buckets = new Dictionary<string, Tuple<double, DateTime>>();
+        private readonly Dictionary<string, CallBucket> buckets = new Dictionary<string, CallBucket>();
 
         public Shopify(JToken data)
         {
@@ -32,7 +32,9 @@ namespace PlatformServer
             var token = exchange.Header("X-Shopify-Access-Token");
             if (!data["access_tokens"].Any(o => (string)o == token))
                 return exchange.Json(401, new { errors = "[API] Invalid API key or access token (unrecognized login or wrong password)" });
-            exchange.AddHeader("X-Shopify-Shop-Api-Call-Limit", Drip(token) + "/" + BucketSize);
+            if (!buckets.ContainsKey(token))
+                buckets[token] = new CallBucket();
+            exchange.AddHeader("X-Shopify-Shop-Api-Call-Limit", buckets[token].Drip() + "/" + BucketSize);
 
             var resource = path[0];
             var last = path[path.Length - 1].Replace(".json", "");
@@ -100,15 +102,6 @@ namespace PlatformServer
         {
             var cursor = Convert.ToBase64String(Encoding.UTF8.GetBytes(offset + "|" + query));
             return $"<http://127.0.0.1{exchange.Path}?limit={limit}&page_info={HttpUtility.UrlEncode(cursor)}>; rel=\"{rel}\"";
-        }
-
-        /// <summary>Calls in the token's bucket, which leaks two calls a second.</summary>
-        private int Drip(string token)
-        {
-            Tuple<double, DateTime> bucket;
-            var level = buckets.TryGetValue(token, out bucket) ? Math.Max(0, bucket.Item1 - 2 * (DateTime.Now - bucket.Item2).TotalSeconds) : 0;
-            buckets[token] = Tuple.Create(level + 1, DateTime.Now);
-            return (int)Math.Ceiling(level + 1);
         }
     }
 }

@@ -26,9 +26,10 @@ namespace WeldeRia.MK.ECommerce.Generic
         /// </summary>
         public static string MakeQuery(this IApi api, string resource, params IUrlFormattable[] formattables)
         {
+            var formatters = api.Formatters;
             var parts = (formattables ?? new IUrlFormattable[0])
                 .Where(o => o != null)
-                .Select(o => api.Formatters.Format(o))
+                .Select(o => formatters.Format(o))
                 .Where(o => !string.IsNullOrEmpty(o))
                 .ToArray();
             if (!parts.Any())

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
+using WeldeRia.MK.ECommerce.Fakturownia.Model;
 using WeldeRia.MK.ECommerce.Generic;
 using WeldeRia.MK.ECommerce.Generic.Model;
 
@@ -164,17 +165,5 @@ namespace WeldeRia.MK.ECommerce.BaseLinker.Model
 
         [DataMember(Name = "name")]
         public string Name { get; set; }
-    }
-
-    public class Address : IAddress
-    {
-        public string City { get; set; }
-        public string Company { get; set; }
-        public string Country { get; set; }
-        public string Name { get; set; }
-        public string TaxIdentificationNumber { get; set; }
-        public string Phone { get; set; }
-        public string Postcode { get; set; }
-        public string Street { get; set; }
     }
 }

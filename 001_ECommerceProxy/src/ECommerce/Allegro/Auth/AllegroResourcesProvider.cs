@@ -44,8 +44,7 @@ namespace WeldeRia.MK.ECommerce.Allegro.Auth
 
         public static T GetAllegroResponse<T>(this WebRequest request)
         {
-            using (var response = request.GetResponse())
-                return response.ReadAllegroObject<T>();
+            return request.GetResponse<T>();
         }
     }
 }
