@@ -128,6 +128,7 @@ namespace Backend.Tests.Platforms
             Assert.Equal(new[] { "23:-50.00/-11.50", "8:0.00/0.00" }, invoices.List[1].TaxSummaryLines.Select(o => $"{o.Rate}:{o.Net:0.00}/{o.Tax:0.00}"));
             Assert.Equal("6761234567-20261120-AB12CD34EF56-01", invoices.List[0].GovernmentNumber);
             Assert.Equal("FV/9/2025", api.GetInvoices(new PageQuery(), new FilterQuery("invoice_id", 250)).List.Single().Number);
+            Assert.Equal(invoices.List, api.GetInvoices(new PageQuery(), new FilterQuery()).List);
         }
 
         [Fact]

@@ -813,12 +813,12 @@ namespace WeldeRia.MK.ECommerce.BaseLinker
                             }
                         }
 
-                        invoices.AddRange(response.Invoices);
-
                         if (stop)
                         {
                             return new PageResponse<IInvoice>(pageQuery, response.Invoices);
                         }
+
+                        invoices.AddRange(response.Invoices);
 
                         if (response.Invoices.Any())
                         {
