@@ -69,7 +69,7 @@ namespace Backend.Tests.Platforms
             var api = LoggedIn();
             Assert.Equal(new[] { "1/101 Kubek KUB 5901234123457 12 61.50 50.00 False True", "2/102 Koszulka KOSZ  0 61.50 45.00 False True" },
                 api.GetProducts("", true, ProductView.ProductsOnly, new PageQuery(), new FilterQuery()).List.Select(Describe));
-            Assert.Equal(new[] { "2/103 Koszulka (Rozmiar: M) KOSZ-M 5900000000011 4 61.50 45.00 True True", "2/104 Koszulka (Rozmiar: L) KOSZ-L 5900000000028 2 64.00 45.00 True False" },
+            Assert.Equal(new[] { "2/103 Koszulka (Rozmiar: M) KOSZ-M 5900000000011 4 61.50 45.00 True True", "2/104 Koszulka (Rozmiar: L, Kolor: Czerwony) KOSZ-L 5900000000028 2 64.00 45.00 True False" },
                 api.GetProducts("", false, ProductView.VariantsOnly, new PageQuery(), new FilterQuery()).List.Select(Describe));
             Assert.Equal(new[] { "1", "2", "2", "2", "3" },
                 api.GetProducts("", false, ProductView.ProductsAndVariants, new PageQuery(), new FilterQuery()).List.Select(o => o.ProductId));

@@ -454,11 +454,13 @@ namespace WeldeRia.MK.ECommerce.Shoper
         {
             var nameBuilder = new StringBuilder();
             nameBuilder.Append(product.Name + " (");
+            var separator = "";
             foreach (var pair in productStock.Options)
             {
                 var option = GetOption(int.Parse(pair.Key));
                 var optionValue = GetOptionValue(int.Parse(pair.Value));
-                nameBuilder.Append(option.Name + ": " + optionValue.Name);
+                nameBuilder.Append(separator + option.Name + ": " + optionValue.Name);
+                separator = ", ";
             }
 
             nameBuilder.Append(")");
