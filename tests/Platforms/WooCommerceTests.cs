@@ -1,5 +1,7 @@
+using System.Globalization;
 using System.Linq;
 using System.Net;
+using System.Threading;
 using WeldeRia.MK.ECommerce.Generic.Model;
 using WeldeRia.MK.ECommerce.WooCommerceLegacy;
 using Xunit;
@@ -74,13 +76,22 @@ namespace Backend.Tests.Platforms
         }
 
         [Fact]
-        public void StockAndPriceUpdatesChangeTheShop()
+        public void StockAndPriceUpdatesChangeTheShopAndPricesReadOnAPolishSystem()
         {
             var api = LoggedIn();
-            Assert.True(api.UpdateProductStock("", "201", "", "0", 7));
-            Assert.True(api.UpdateProductPrice("", "201", "", "0", 59.9m, 23));
-            var product = api.GetProductByEan("", "5901234123457");
-            Assert.Equal(new[] { 7m, 59.9m }, new[] { product.Stock, product.Price });
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("pl-PL");
+            try
+            {
+                Assert.True(api.UpdateProductStock("", "201", "", "0", 7));
+                Assert.True(api.UpdateProductPrice("", "201", "", "0", 59.9m, 23));
+                var product = api.GetProductByEan("", "5901234123457");
+                Assert.Equal(new[] { 7m, 59.9m, 55m }, new[] { product.Stock, product.Price, product.Price2 });
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         [Fact]

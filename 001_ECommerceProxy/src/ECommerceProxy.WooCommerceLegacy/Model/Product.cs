@@ -76,7 +76,8 @@ namespace WeldeRia.MK.ECommerce.WooCommerceLegacy.Model
             get
             {
                 decimal result;
-                if (decimal.TryParse(SalePrice, out result))
+                if (decimal.TryParse(SalePrice, System.Globalization.NumberStyles.Number,
+                    System.Globalization.CultureInfo.InvariantCulture, out result))
                     return result;
 
                 return (decimal)0;
@@ -91,7 +92,8 @@ namespace WeldeRia.MK.ECommerce.WooCommerceLegacy.Model
             get
             {
                 decimal result;
-                if (decimal.TryParse(RegularPrice, out result))
+                if (decimal.TryParse(RegularPrice, System.Globalization.NumberStyles.Number,
+                    System.Globalization.CultureInfo.InvariantCulture, out result))
                     return result;
 
                 return (decimal)0;
