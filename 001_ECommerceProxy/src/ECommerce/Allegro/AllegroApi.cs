@@ -249,6 +249,7 @@ namespace WeldeRia.MK.ECommerce.Allegro
             result.Date = o.LineItems
              .Select(l => l.BoughtAt)
              .Max()
+             .ToLocalTime()
              .ToString("yyyy-MM-dd HH:mm") ?? o?.Payment?.FinishedAt?.ToLocalTime().ToString("yyyy-MM-dd HH:mm") ?? o.UpdatedAt?.ToLocalTime().ToString("yyyy-MM-dd HH:mm");
 
 
