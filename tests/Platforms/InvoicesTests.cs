@@ -3,6 +3,7 @@ using System.Linq;
 using System.Net;
 using Newtonsoft.Json.Linq;
 using WeldeRia.MK.ECommerce.FakturaXL;
+using WeldeRia.MK.ECommerce.FakturaXL.Model;
 using WeldeRia.MK.ECommerce.Fakturownia;
 using WeldeRia.MK.ECommerce.Generic;
 using WeldeRia.MK.ECommerce.Generic.Model;
@@ -37,18 +38,19 @@ namespace Backend.Tests.Platforms
                 new object[] { invoice.InvoiceId, invoice.Number, invoice.Date, invoice.Total, invoice.Currency, invoice.PaymentForm, invoice.IsCorrection, invoice.GovernmentNumber });
             Assert.Equal("Kowalski Jan|Kowalski Sp. z o.o.|6761234567|30-001 Kraków", $"{invoice.BillingAddress.Name}|{invoice.BillingAddress.Company}|{invoice.BillingAddress.TaxIdentificationNumber}|{invoice.BillingAddress.Postcode} {invoice.BillingAddress.City}");
             Assert.Equal("23:100.00/23.00;8:50.00/4.00", Summary(invoice));
+            Assert.Equal("177.00", ((DokumentOdczytajResponse)invoice).KwotaOplacona);
         }
 
         [Fact]
         public void FakturaXLCodesOtherThanSuccessBecomeErrors()
         {
             var api = new FakturaXLApi { Url = Server.Url };
-            Assert.Equal("Nie istnieje taki api_token", Assert.Throws<ECommerceException>(() => api.Login("zly", "")).Message);
-
             Assert.True(api.Login("xl-token-1", ""));
+            // Another client's login with another token leaves this client's token as it was.
+            Assert.Equal("Nie istnieje taki api_token", Assert.Throws<ECommerceException>(() => new FakturaXLApi { Url = Server.Url }.Login("zly", "")).Message);
             Assert.Single(api.GetInvoices(new PageQuery(), Range("2026-12-01", "2026-12-31")).List);
             // A second client with the same token, too soon after the first: the service refuses with code 2.
-            var other = new FakturaXLApi { Url = Server.Url };
+            var other = new FakturaXLApi { Url = Server.Url, ApiToken = "xl-token-1" };
             Assert.StartsWith("Przekroczono ilość zapytań", Assert.Throws<ECommerceException>(() => other.GetInvoices(new PageQuery(), new FilterQuery())).Message);
         }
 
@@ -72,7 +74,10 @@ namespace Backend.Tests.Platforms
             Assert.Equal("23:110.00/25.30", Summary(first));
             Assert.Equal("6761234567-20261015-AA11BB22CC33-01", first.GovernmentNumber);
 
-            Assert.Throws<WebException>(() => { api.Login("zly", ""); api.GetInvoices(new PageQuery(), new FilterQuery()); });
+            var other = new FakturowniaApi { Url = Server.Url };
+            other.Login("zly", "");
+            Assert.Throws<WebException>(() => other.GetInvoices(new PageQuery(), new FilterQuery()));
+            Assert.Single(api.GetInvoices(new PageQuery(), new FilterQuery()).List);
         }
 
         [Fact]

@@ -31,7 +31,7 @@ namespace WeldeRia.MK.ECommerce.FakturaXL
         public bool Diagnostics { get; set; }
         public int Instance { get; set; }
 
-        public static string ApiToken { get; set; }
+        public string ApiToken { get; set; }
 
         private string url;
         public string Url
@@ -43,7 +43,7 @@ namespace WeldeRia.MK.ECommerce.FakturaXL
             set
             {
                 url = value;
-                url = url.TrimEnd('/');
+                url = url?.TrimEnd('/');
                 if (!String.IsNullOrEmpty(url)
                     && !url.ToLower().StartsWith("https://") && !url.ToLower().StartsWith("http://"))
                 {

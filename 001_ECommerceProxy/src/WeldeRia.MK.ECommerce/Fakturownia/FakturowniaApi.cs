@@ -20,7 +20,7 @@ namespace WeldeRia.MK.ECommerce.Fakturownia
         public bool Diagnostics { get; set; }
         public int Instance { get; set; }
 
-        public static ApiToken ApiToken { get; set; }
+        public ApiToken ApiToken { get; set; }
 
         private string url;
         public string Url
@@ -28,7 +28,7 @@ namespace WeldeRia.MK.ECommerce.Fakturownia
             get { return url; }
             set { 
                 url = value; 
-                url = url.TrimEnd('/');
+                url = url?.TrimEnd('/');
                 if(!String.IsNullOrEmpty(url)
                     && !url.ToLower().StartsWith("https://") && !url.ToLower().StartsWith("http://"))
                 {

@@ -42,7 +42,7 @@ namespace WeldeRia.MK.ECommerce.FakturaXL.Model
 		[XmlElement(ElementName = "data_oplacenia", Namespace = "")]
 		public string DataOplacenia { get; set; }
 
-		[XmlElement(ElementName = "ikwota_oplaconad", Namespace = "")]
+		[XmlElement(ElementName = "kwota_oplacona", Namespace = "")]
 		public string KwotaOplacona { get; set; }
 
 		[XmlElement(ElementName = "uwagi", Namespace = "")]
