@@ -83,9 +83,10 @@ namespace PlatformServer
                         .Where(o => wanted.Contains((string)o["product_id"]));
                     return Success(exchange, "products", new JObject(found.Select(o => new JProperty((string)o["product_id"], o))));
                 case "updateProductsPrices":
-                    return Update(exchange, parameters, (product, update) => product["price_brutto"] = update["price_brutto"], o => (string)o["product_id"]);
+                    return Update(exchange, parameters, (product, update) => product[product["variant_id"] != null ? "price" : "price_brutto"] = update["price_brutto"],
+                        o => (string)o["product_id"], o => (string)o["variant_id"]);
                 case "updateProductsQuantity":
-                    return Update(exchange, parameters, (product, update) => product["quantity"] = (decimal)update[2], o => (string)o[0]);
+                    return Update(exchange, parameters, (product, update) => product["quantity"] = (decimal)update[2], o => (string)o[0], o => (string)o[1]);
                 case "getInvoices":
                     var invoices = data.Items("invoices");
                     if (parameters["invoice_id"] != null)
@@ -116,12 +117,15 @@ namespace PlatformServer
             return products;
         }
 
-        private bool Update(Exchange exchange, JObject parameters, Action<JObject, JToken> change, Func<JToken, string> productId)
+        /// <summary>Changes the products, or a product's variant where the variant id is not 0.</summary>
+        private bool Update(Exchange exchange, JObject parameters, Action<JObject, JToken> change, Func<JToken, string> productId, Func<JToken, string> variantId)
         {
             var counter = 0;
             foreach (var update in parameters["products"] ?? new JArray())
             {
                 var product = Products("storage_id", parameters["storage_id"]).FirstOrDefault(o => Records.Same(o["product_id"], productId(update)));
+                if (product != null && variantId(update) != "0")
+                    product = product["variants"].OfType<JObject>().FirstOrDefault(o => Records.Same(o["variant_id"], variantId(update)));
                 if (product == null)
                     continue;
                 change(product, update);

@@ -91,6 +91,13 @@ namespace Backend.Tests.Platforms
             api.GetProducts("bl_1", false, ProductView.ProductsOnly, new PageQuery(), new FilterQuery("ProductId", "1002"), true);
             api.GetProducts("bl_1", false, ProductView.ProductsOnly, new PageQuery(), new FilterQuery("ProductId", "1002"), true);
             Assert.Equal(calls + 2, Server.Requests.Count);
+
+            // An error answer is not kept: once the token is accepted again, the same call succeeds.
+            var tokens = (JArray)Server.Store["baselinker"]["tokens"];
+            tokens.Clear();
+            Assert.Throws<ECommerceException>(() => api.GetProducts("bl_2", false, ProductView.ProductsOnly, new PageQuery(), new FilterQuery(), true));
+            tokens.Add("bl-token-1");
+            Assert.Equal("Czajnik", api.GetProducts("bl_2", false, ProductView.ProductsOnly, new PageQuery(), new FilterQuery(), true).List.Single().Name);
         }
 
         [Fact]
@@ -118,6 +125,11 @@ namespace Backend.Tests.Platforms
             Assert.True(api.UpdateProductStock("bl_1", "1001", "0", "0", 7));
             Assert.False(api.UpdateProductStock("bl_2", "1001", "0", "0", 7));
             Assert.Equal("1001:0 Kubek KUB 7 59.9 False", Describe(api.GetProducts("bl_1", false, ProductView.ProductsOnly, new PageQuery(), new FilterQuery("ProductId", "1001")).List.Single()));
+
+            Assert.True(api.UpdateProductPrice("bl_1", "1002", "2002", "0", 66m, 23));
+            Assert.True(api.UpdateProductStock("bl_1", "1002", "2002", "0", 5));
+            Assert.Equal(new[] { "1002:0 Koszulka KOSZ 0 61.5 False", "1002:2001 Koszulka [M] KOSZ-M 4 61.5 True", "1002:2002 Koszulka [L] KOSZ-L 5 66 True" },
+                api.GetProducts("bl_1", false, ProductView.ProductsAndVariants, new PageQuery(), new FilterQuery("ProductId", "1002")).List.Select(Describe));
         }
 
         [Fact]

@@ -617,7 +617,7 @@ namespace WeldeRia.MK.ECommerce.BaseLinker
                 {
                     ProductId = Int32.Parse(productId),
                     PriceGross = price,
-                    VariantId = 0,
+                    VariantId = string.IsNullOrEmpty(variantId) ? 0 : Int32.Parse(variantId),
                     TaxRate = Convert.ToInt32(vatRate),
                 }
             };
@@ -638,7 +638,7 @@ namespace WeldeRia.MK.ECommerce.BaseLinker
                     new List<string>
                     {
                         productId,
-                        "0",
+                        string.IsNullOrEmpty(variantId) ? "0" : variantId,
                         Convert.ToString(Convert.ToInt32(stock))
                     }
                 }
@@ -705,7 +705,7 @@ namespace WeldeRia.MK.ECommerce.BaseLinker
 
         private T PostCachable<T>(string method, bool useCache, object parameters)
         {
-            var key = method + (parameters != null ? ":" + parameters.WriteObject() : "");
+            var key = Token + ":" + method + (parameters != null ? ":" + parameters.WriteObject() : "");
 
             if (useCache)
             {
@@ -719,7 +719,7 @@ namespace WeldeRia.MK.ECommerce.BaseLinker
 
             var get = Post<T>(method, parameters);
 
-            if (useCache)
+            if (useCache && (get as Response)?.Status == "SUCCESS")
             {
                 memoryCache.Add(new CacheItem(key, get), new CacheItemPolicy() { AbsoluteExpiration = new DateTimeOffset(DateTime.UtcNow.AddHours(4)) });
             }
