@@ -57,7 +57,9 @@ namespace PlatformServer
                 return exchange.Json(200, new { count = records.Count() });
             if (path.Length == 2)
             {
-                var record = records.FirstOrDefault(o => Records.Same(o["id"], path[1]));
+                // A product's variation is read and changed under its own id, as a product.
+                var record = records.Concat(records.SelectMany(o => (o["variations"] ?? new JArray()).OfType<JObject>()))
+                    .FirstOrDefault(o => Records.Same(o["id"], path[1]));
                 if (record == null)
                     return Error(exchange, 404, "woocommerce_api_invalid_" + single + "_id", "Invalid " + single + " ID");
                 if (exchange.Method == "POST" && exchange.Query["_method"] == "PUT")

@@ -87,6 +87,12 @@ namespace Backend.Tests.Platforms
                 Assert.True(api.UpdateProductPrice("", "201", "", "0", 59.9m, 23));
                 var product = api.GetProductByEan("", "5901234123457");
                 Assert.Equal(new[] { 7m, 59.9m, 55m }, new[] { product.Stock, product.Price, product.Price2 });
+
+                Assert.True(api.UpdateProductStock("", "204", "2041", "0", 9));
+                Assert.True(api.UpdateProductPrice("", "204", "2041", "0", 65m, 23));
+                var shirt = Server.Store["woocommerce"]["products"][2];
+                Assert.Equal(new decimal?[] { null, 61.5m, 9m, 65m },
+                    new[] { (decimal?)shirt["stock_quantity"], (decimal?)shirt["regular_price"], (decimal?)shirt["variations"][0]["stock_quantity"], (decimal?)shirt["variations"][0]["regular_price"] });
             }
             finally
             {

@@ -38,12 +38,12 @@ namespace WeldeRia.MK.ECommerce.WooCommerceLegacy.Model
         {
             get
             {
-                if (Math.Abs(Math.Round(TotalNet * 0.23M, 2) - TaxValue) <= 0.01M)
+                if (TaxValue == decimal.Zero)
+                    return "0%";
+                else if (Math.Abs(Math.Round(TotalNet * 0.23M, 2) - TaxValue) <= 0.01M)
                     return "23%";
                 else if (Math.Abs(Math.Round(TotalNet * 0.08M, 2) - TaxValue) <= 0.01M)
                     return "8%";
-                else if (TaxValue == decimal.Zero)
-                    return "0%";
                 else
                     return "";
             }

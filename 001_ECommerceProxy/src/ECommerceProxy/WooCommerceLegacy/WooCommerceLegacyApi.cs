@@ -220,7 +220,7 @@ namespace WeldeRia.MK.ECommerce.WooCommerceLegacy
 
         public bool UpdateProductStock(string storageId, string productId, string variantId, string stockId, decimal stock)
         {
-            Put<Product>("/products/" + productId, new ProductStockUpdateWrapper()
+            Put<Product>("/products/" + (string.IsNullOrEmpty(variantId) ? productId : variantId), new ProductStockUpdateWrapper()
             {
                 Product = new ProductStockUpdate()
                 {
@@ -233,7 +233,7 @@ namespace WeldeRia.MK.ECommerce.WooCommerceLegacy
         public bool UpdateProductPrice(string storageId, string productId, string variantId, string stockId, decimal price,
             decimal vatRate)
         {
-            Put<Product>("/products/" + productId, new ProductPriceUpdateWrapper()
+            Put<Product>("/products/" + (string.IsNullOrEmpty(variantId) ? productId : variantId), new ProductPriceUpdateWrapper()
             {
                 Product = new ProductPriceUpdate()
                 {
