@@ -39,7 +39,8 @@ namespace PlatformServer
                 case "orders/carrier-account/map":
                     return exchange.Json(200, data["carrier_accounts"]);
                 case "orders":
-                    var orders = data.Items("orders").Where(o => !exchange.Has("orderStatus") || Records.Same(o["status"], exchange.Query["orderStatus"]));
+                    var orders = data.Items("orders").Where(o => !exchange.Has("orderStatus") || Records.Same(o["status"], exchange.Query["orderStatus"]))
+                        .Where(o => !exchange.Has("paymentType") || Records.Same(o["paymentType"], exchange.Query["paymentType"]));
                     return List(exchange, "orders", orders);
                 case "warehouse/product":
                     if (exchange.Method == "PATCH")

@@ -113,6 +113,7 @@ namespace Backend.Tests.Platforms
             var page = api.GetOrders(sorted, new FilterQuery(), 7);
             Assert.Equal(new[] { 2, 2 }, new[] { page.Count, page.Pages });
             Assert.Equal("AL0003", page.List.Single().OrderId);
+            Assert.Equal("AL0002", api.GetOrders(new PageQuery(), new FilterQuery("paymentType", 2), 0).List.Single().OrderId);
 
             sorted.PageNumber = 2;
             var order = api.GetOrders(sorted, new FilterQuery(), 7).List.Single();

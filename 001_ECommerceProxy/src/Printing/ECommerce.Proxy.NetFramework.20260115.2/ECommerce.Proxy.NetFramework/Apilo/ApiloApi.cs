@@ -83,7 +83,7 @@ namespace WeldeRia.MK.ECommerce.Apilo
                 orderStatusParam = new QueryParameter("orderStatus", orderStatusId);
             }
 
-            var response = Get<OrdersList>("/rest/api/orders/", null, pageQuery, orderStatusParam);
+            var response = Get<OrdersList>("/rest/api/orders/", null, pageQuery, filterQuery, orderStatusParam);
 
             var _list = new List<IOrder>();
 
