@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.Threading;
 using WeldeRia.MK.ECommerce.Fakturownia;
 using WeldeRia.MK.ECommerce.Generic;
 using WeldeRia.MK.ECommerce.Generic.Formatters;
@@ -71,6 +73,22 @@ namespace Backend.Tests.Core
             Assert.Equal("orders?page=2&limit=5&order=name desc&filters=" + Uri.EscapeDataString("{\"status_id\":2,\"stock.code\":{\"$like\":\"K\\\"1%\"}}"),
                 api.MakeQuery("orders", Page(2, 5, "name", SortDirection.Descending), filters), ignoreCase: true);
             Assert.Equal("orders?page=1&limit=50", api.MakeQuery("orders", new PageQuery(), new FilterQuery()));
+
+            // Dates, decimals and booleans are JSON literals, whatever the system's culture.
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("pl-PL");
+            try
+            {
+                var literals = new FilterQuery("active", true);
+                literals.Filters.Add(new Filter("date", "$gt", new DateTime(2026, 11, 3)));
+                literals.Filters.Add(new Filter("sum", "$ge", 60.5m));
+                Assert.Equal("orders?filters=" + Uri.EscapeDataString("{\"active\":true,\"date\":{\"$gt\":\"2026-11-03 00:00:00\"},\"sum\":{\"$ge\":60.5}}").Replace("%20", "+"),
+                    api.MakeQuery("orders", literals), ignoreCase: true);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         [Fact]

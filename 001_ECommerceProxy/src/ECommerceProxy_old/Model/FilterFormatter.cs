@@ -2,6 +2,7 @@ using WeldeRia.MK.ECommerce.Generic.Formatters;
 using WeldeRia.MK.ECommerce.Generic.Model;
 using System;
 using System.Web;
+using Newtonsoft.Json;
 
 namespace WeldeRia.MK.ECommerce.Shoper.Model
 {
@@ -10,11 +11,11 @@ namespace WeldeRia.MK.ECommerce.Shoper.Model
         ///<inheritdoc/>
         public override string ToQuery(Filter filter)
         {
-            var value = Convert.ToString(filter.Value);
+            var value = JsonConvert.SerializeObject(filter.Value, new JsonSerializerSettings { DateFormatString = "yyyy-MM-dd HH:mm:ss" });
 
             if (filter.Value != null && filter.Value.GetType() == typeof(string))
             {
-                value = "\"" + HttpUtility.JavaScriptStringEncode(value) + "\"";
+                value = "\"" + HttpUtility.JavaScriptStringEncode(Convert.ToString(filter.Value)) + "\"";
             }
 
             if (filter.Operator == "=")
