@@ -449,8 +449,8 @@ namespace WeldeRia.MK.ECommerce.Allegro
                         }
                         catch(WebException ex)
                         {
-                            var allegroErrorResponse = ex.Response.ReadAllegroObject<OAuthErrorReponse>();
-                            if(allegroErrorResponse.Error == "authorization_pending" ||  allegroErrorResponse.Error == "slow_down")
+                            var allegroErrorResponse = ex.Response?.ReadAllegroObject<OAuthErrorReponse>();
+                            if(allegroErrorResponse?.Error == "authorization_pending" ||  allegroErrorResponse?.Error == "slow_down")
                             {
                                 for (int i = 0; i < challengeResponse.Interval * 10; i++)
                                     if (!backgroundWorker.CancellationPending)
