@@ -1,6 +1,7 @@
 using WeldeRia.MK.ECommerce.Generic;
 using WeldeRia.MK.ECommerce.Generic.Formatters;
 using WeldeRia.MK.ECommerce.Generic.Model;
+using WeldeRia.MK.ECommerce.Shoper.Formatters;
 using WeldeRia.MK.ECommerce.Shoper.Model;
 using System;
 using System.Collections.Generic;

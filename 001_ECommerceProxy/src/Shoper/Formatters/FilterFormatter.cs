@@ -4,7 +4,7 @@ using System;
 using System.Web;
 using Newtonsoft.Json;
 
-namespace WeldeRia.MK.ECommerce.Shoper.Model
+namespace WeldeRia.MK.ECommerce.Shoper.Formatters
 {
     public class FilterFormatter : Formatter<Filter>
     {

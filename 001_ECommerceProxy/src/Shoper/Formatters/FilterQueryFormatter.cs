@@ -3,7 +3,7 @@ using WeldeRia.MK.ECommerce.Generic.Model;
 using System.Linq;
 using System.Web;
 
-namespace WeldeRia.MK.ECommerce.Shoper.Model
+namespace WeldeRia.MK.ECommerce.Shoper.Formatters
 {
     public class FilterQueryFormatter : Formatter<FilterQuery>
     {

@@ -2,7 +2,7 @@ using WeldeRia.MK.ECommerce.Generic.Formatters;
 using WeldeRia.MK.ECommerce.Generic.Model;
 using System.Text;
 
-namespace WeldeRia.MK.ECommerce.Shoper.Model
+namespace WeldeRia.MK.ECommerce.Shoper.Formatters
 {
     public class PageQueryFormatter : Formatter<PageQuery>
     {
