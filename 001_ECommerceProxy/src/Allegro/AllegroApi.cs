@@ -77,7 +77,7 @@ namespace WeldeRia.MK.ECommerce.Allegro
                             Discount = 0,
                             Ean = offer?.Ean,
                             Name = o?.Offer?.Name,
-                            Price = (decimal)(o?.Price?.Amount ?? 0),
+                            Price = o?.Price?.Amount ?? 0,
                             Quantity = o?.Quantity ?? 0,
                             Unit = null,
                             Tax = offer?.VatRate,
@@ -89,7 +89,7 @@ namespace WeldeRia.MK.ECommerce.Allegro
                         Ean = "",
                         Discount = 0,
                         Name = a?.Name,
-                        Price = (decimal)(a?.Price?.Amount ?? 0),
+                        Price = a?.Price?.Amount ?? 0,
                         Quantity = a?.Quantity != null ? a.Quantity.Value : 0,
                         Unit = null,
                         Tax = null,
@@ -136,16 +136,14 @@ namespace WeldeRia.MK.ECommerce.Allegro
 
             var response = this.allegroResourcesProvider.Get<CheckoutFormList>(this.MakeQuery($"{Url}/order/checkout-forms", parameters.ToArray()), Token.AccessToken, OnUnauthorized, null);
 
-            var result = new Generic.PageResponse<IOrder>
+            return new Generic.PageResponse<IOrder>
             {
                 Count = response.TotalCount ?? 0,
                 Page = pageQuery.PageNumber,
-                Pages = (int)Math.Ceiling((decimal)(response.TotalCount ?? 0) / (decimal)pageQuery.PageSize),
+                Pages = (int)Math.Ceiling((decimal)(response.TotalCount ?? 0) / pageQuery.PageSize),
                 List = response.CheckoutForms.Select(o => CreateOrder(o))
                     .ToArray()
             };
-
-            return result;
         }
 
         private Address CreateBillingAddress(CheckoutForm o)
@@ -263,9 +261,9 @@ namespace WeldeRia.MK.ECommerce.Allegro
             result.ProductsCount = o?.LineItems?.Count ?? 0;
             result.PaymentForm = MapProvider(o.Payment?.Provider) ?? MapPaymentType(o.Payment?.Type) ?? "inna";
 
-            result.Total = (decimal?)o?.LineItems?.Sum(l => (l.Price?.Amount ?? 0) * l.Quantity) ?? 0;
-            result.TotalShipping = (decimal?)o?.Delivery?.Cost?.Amount ?? 0;
-            result.TotalPaid = (decimal?)o?.Payment?.PaidAmount?.Amount ?? 0;
+            result.Total = o?.LineItems?.Sum(l => (l.Price?.Amount ?? 0) * l.Quantity) ?? 0;
+            result.TotalShipping = o?.Delivery?.Cost?.Amount ?? 0;
+            result.TotalPaid = o?.Payment?.PaidAmount?.Amount ?? 0;
 
             result.TransportationMethod = o?.Delivery?.Method?.Name;
 
@@ -297,9 +295,9 @@ namespace WeldeRia.MK.ECommerce.Allegro
                 if (Diagnostics)
                     rawResponsePath = $"C:\\MK\\Raporty\\Allegro-Category-{categoryId}-Parameters.json";
 
-                var r = this.allegroResourcesProvider.Get<ParametersList>(this.MakeQuery($"{Url}/sale/categories/{categoryId}/parameters"), Token.AccessToken, OnUnauthorized, rawResponsePath);
-                this.parametersListCache.Add(categoryId, r);
-                return r;
+                var parametersList = this.allegroResourcesProvider.Get<ParametersList>(this.MakeQuery($"{Url}/sale/categories/{categoryId}/parameters"), Token.AccessToken, OnUnauthorized, rawResponsePath);
+                this.parametersListCache.Add(categoryId, parametersList);
+                return parametersList;
             }
             catch
             {
@@ -416,13 +414,13 @@ namespace WeldeRia.MK.ECommerce.Allegro
 
             var expirationDateTime = DateTime.Now;
 
-            var request1 = (HttpWebRequest)WebRequest.Create($"{AuthUrl}/device");
-            request1.Method = "POST";
-            request1.ContentType = "application/x-www-form-urlencoded";
-            request1.Headers.Add("Authorization", $"Basic {base64}");
-            request1.WithContent($"client_id={userLogin}");
+            var deviceFlowRequest = (HttpWebRequest)WebRequest.Create($"{AuthUrl}/device");
+            deviceFlowRequest.Method = "POST";
+            deviceFlowRequest.ContentType = "application/x-www-form-urlencoded";
+            deviceFlowRequest.Headers.Add("Authorization", $"Basic {base64}");
+            deviceFlowRequest.WithContent($"client_id={userLogin}");
 
-            OAuthChallengeResponse challengeResponse = request1.GetAllegroResponse<OAuthChallengeResponse>();
+            OAuthChallengeResponse challengeResponse = deviceFlowRequest.GetAllegroResponse<OAuthChallengeResponse>();
 
             System.Diagnostics.Process.Start(challengeResponse.VerificationUriComplete);
 
@@ -438,13 +436,13 @@ namespace WeldeRia.MK.ECommerce.Allegro
                     while (DateTime.Now < expirationDateTime && !backgroundWorker.CancellationPending)
                     {
                         // Próba odebrania tokena
-                        request1 = (HttpWebRequest)WebRequest.Create($"{AuthUrl}/token?grant_type=urn:ietf:params:oauth:grant-type:device_code&device_code={challengeResponse.DeviceCode}");
-                        request1.Method = "POST";
-                        request1.Headers.Add("Authorization", $"Basic {base64}");
+                        deviceFlowRequest = (HttpWebRequest)WebRequest.Create($"{AuthUrl}/token?grant_type=urn:ietf:params:oauth:grant-type:device_code&device_code={challengeResponse.DeviceCode}");
+                        deviceFlowRequest.Method = "POST";
+                        deviceFlowRequest.Headers.Add("Authorization", $"Basic {base64}");
 
                         try
                         {
-                            var tokenResponse = request1.GetResponse<OAuthTokenResponse>();
+                            var tokenResponse = deviceFlowRequest.GetResponse<OAuthTokenResponse>();
                             Token = tokenResponse;
                         }
                         catch(WebException ex)
