@@ -31,12 +31,12 @@ namespace WeldeRia.MK.ECommerce.Apilo
             }
             set
             {
-                string s = value;
-                if (!string.IsNullOrEmpty(s) && !s.ToLower().StartsWith("https://") && !s.ToLower().StartsWith("http://"))
+                string url = value;
+                if (!string.IsNullOrEmpty(url) && !url.ToLower().StartsWith("https://") && !url.ToLower().StartsWith("http://"))
                 {
-                    s = "https://" + s;
+                    url = "https://" + url;
                 }
-                this.baseUri = new Uri(s);
+                this.baseUri = new Uri(url);
             }
         }
         public bool Diagnostics { get; set; }
@@ -85,19 +85,19 @@ namespace WeldeRia.MK.ECommerce.Apilo
 
             var response = Get<OrdersList>("/rest/api/orders/", null, pageQuery, filterQuery, orderStatusParam);
 
-            var _list = new List<IOrder>();
+            var orders = new List<IOrder>();
 
-            foreach (var r in response.Orders) //fetch details
+            foreach (var order in response.Orders) //fetch details
             {
-                _list.Add(GetOrder(r.OrderId));
+                orders.Add(GetOrder(order.OrderId));
             }
 
             return new PageResponse<IOrder>
             {
                 Count = response.TotalCount,
-                List = _list.ToArray(),
+                List = orders.ToArray(),
                 Page = pageQuery.PageNumber,
-                Pages = (int)Math.Ceiling((decimal)response.TotalCount / (decimal)pageQuery.PageSize)
+                Pages = (int)Math.Ceiling((decimal)response.TotalCount / pageQuery.PageSize)
             };
         }
 
@@ -137,12 +137,9 @@ namespace WeldeRia.MK.ECommerce.Apilo
 
         public bool Login(string userLogin, string password)
         {
-            var login = userLogin;
-            var pass = password;
-
             this.windowsCredentials = new WindowsCredentials(userLogin + ":" + password);
 
-            Token t = null;
+            Token token = null;
 
             try
             {
@@ -153,41 +150,41 @@ namespace WeldeRia.MK.ECommerce.Apilo
                     if (data != null)
                     {
 
-                        t = data.ReadObject<Token>();
+                        token = data.ReadObject<Token>();
                     }
                 }
                 catch
                 {
                 }
-                if (t == null)
+                if (token == null)
                 {
-                    var f = new ApiloLoginForm(login, pass);
-                    switch (f.ShowDialog())
+                    var loginForm = new ApiloLoginForm(userLogin, password);
+                    switch (loginForm.ShowDialog())
                     {
                         case System.Windows.Forms.DialogResult.OK:
-                            t = this.GenerateAccessToken(login, pass, f.AuthCode);
-                            this.windowsCredentials.Write(TARGET_NAME, login, t.WriteObject());
+                            token = this.GenerateAccessToken(userLogin, password, loginForm.AuthCode);
+                            this.windowsCredentials.Write(TARGET_NAME, userLogin, token.WriteObject());
                             break;
                         case System.Windows.Forms.DialogResult.Cancel:
                         default:
                             return false;
                     }
                 }
-                else if (t.IsExpiring())
+                else if (token.IsExpiring())
                 {
-                    t = this.RefreshToken(login, pass, t.RefreshToken);
-                    this.windowsCredentials.Write(TARGET_NAME, login, t.WriteObject());
+                    token = this.RefreshToken(userLogin, password, token.RefreshToken);
+                    this.windowsCredentials.Write(TARGET_NAME, userLogin, token.WriteObject());
                 }
 
-                this.token = t;
+                this.token = token;
 
-                if (t != null)
+                if (token != null)
                 {
                     ApiloApi.PaymentForms = GetPaymentForms();
                     ApiloApi.CarrierAccounts = GetCarrierAccounts();
                 }
 
-                return (t != null);
+                return (token != null);
             }
             catch
             {
@@ -276,8 +273,7 @@ namespace WeldeRia.MK.ECommerce.Apilo
         {
             var response = new PageResponse<IStorage> { Count = 0 };
 
-            IStorage[] list = new WeldeRia.MK.ECommerce.Apilo.Model.Storage[0];
-            response.List = list;
+            response.List = new WeldeRia.MK.ECommerce.Apilo.Model.Storage[0];
 
             response.Page = 1;
             response.Pages = 1;
@@ -294,19 +290,19 @@ namespace WeldeRia.MK.ECommerce.Apilo
 
             var response = Get<ProductsList>("/rest/api/warehouse/product/", null, pageQuery, filterQuery);
 
-            var _list = new List<IProduct>();
+            var products = new List<IProduct>();
 
-            foreach (var r in response.Products) //fetch details
+            foreach (var product in response.Products) //fetch details
             {
-                _list.Add(GetProduct(Convert.ToString(r.Id)));
+                products.Add(GetProduct(Convert.ToString(product.Id)));
             }
 
             return new PageResponse<IProduct>
             {
                 Count = response.TotalCount,
-                List = _list.ToArray(),
+                List = products.ToArray(),
                 Page = pageQuery.PageNumber,
-                Pages = (int)Math.Ceiling((decimal)response.TotalCount / (decimal)pageQuery.PageSize)
+                Pages = (int)Math.Ceiling((decimal)response.TotalCount / pageQuery.PageSize)
             };
         }
 
@@ -343,7 +339,7 @@ namespace WeldeRia.MK.ECommerce.Apilo
 
         public bool UpdateProductStock(string storageId, string productId, string variantId, string stockId, decimal stock)
         {
-            var r = Patch<ProductStockUpdate[], ProductPatchResponse>("/rest/api/warehouse/product/", new[]
+            var response = Patch<ProductStockUpdate[], ProductPatchResponse>("/rest/api/warehouse/product/", new[]
             {
                 new ProductStockUpdate {
                     ProductId = int.Parse(productId),
@@ -351,12 +347,12 @@ namespace WeldeRia.MK.ECommerce.Apilo
                 }
             });
 
-            return r.Changes == 1;
+            return response.Changes == 1;
         }
 
         public bool UpdateProductPrice(string storageId, string productId, string variantId, string stockId, decimal price, decimal vatRate)
         {
-            var r = Patch<ProductPriceUpdate[], ProductPatchResponse>("/rest/api/warehouse/product/", new[]
+            var response = Patch<ProductPriceUpdate[], ProductPatchResponse>("/rest/api/warehouse/product/", new[]
             {
                 new ProductPriceUpdate {
                     ProductId = int.Parse(productId),
@@ -364,7 +360,7 @@ namespace WeldeRia.MK.ECommerce.Apilo
                 }
             });
 
-            return r.Changes == 1;
+            return response.Changes == 1;
         }
 
 
