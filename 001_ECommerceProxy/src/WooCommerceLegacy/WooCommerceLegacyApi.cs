@@ -87,7 +87,6 @@ namespace WeldeRia.MK.ECommerce.WooCommerceLegacy
             filterQuery.MapToApiProperties<Order>();
             var orderUrl = $"/orders";
             QueryParameter statusParameter = null;
-            int? orderCountTotal = null;
             if (orderStatusId != 0)
             {
                 var orderStatus = GetOrderStatuses(new PageQuery(), new FilterQuery()).List
@@ -98,16 +97,14 @@ namespace WeldeRia.MK.ECommerce.WooCommerceLegacy
                 }
             }
             var orderCount = Get<Count>($"{orderUrl}/count", filterQuery, statusParameter);
-            orderCountTotal = orderCount.Total;
             var response = Get<Orders>(orderUrl, filterQuery, pageQuery, statusParameter);
-            var result = new PageResponse<IOrder>
+            return new PageResponse<IOrder>
             {
-                Count = orderCountTotal.Value,
+                Count = orderCount.Total,
                 Page = pageQuery.PageNumber,
-                Pages = (int) Math.Ceiling((decimal) orderCountTotal.Value / pageQuery.PageSize),
+                Pages = (int) Math.Ceiling((decimal) orderCount.Total / pageQuery.PageSize),
                 List = response.Items.ToArray()
             };
-            return result;
         }
 
         public IPageResponse<IOrderStatus> GetOrderStatuses(PageQuery pageQuery, FilterQuery filterQuery)
@@ -127,7 +124,7 @@ namespace WeldeRia.MK.ECommerce.WooCommerceLegacy
 
         public IPageResponse<IStorage> GetStorages(PageQuery pageQuery, FilterQuery filterQuery)
         {
-            var result = new PageResponse<IStorage>
+            return new PageResponse<IStorage>
             {
                 Count = 0,
                 List = new IStorage[]
@@ -136,7 +133,6 @@ namespace WeldeRia.MK.ECommerce.WooCommerceLegacy
                 Page = 1,
                 Pages = 1
             };
-            return result;
         }
 
         public IPageResponse<IProduct> GetProducts(string storageId, bool onlyActive, ProductView productView,
@@ -174,30 +170,30 @@ namespace WeldeRia.MK.ECommerce.WooCommerceLegacy
                     result.List = products.Items.ToArray();
                     break;
                 case ProductView.ProductsAndVariants:
-                    var pc = Get<Count>($"{resource}/count", filterQuery);
-                    result.Count = pc.Total;
-                    var p2 = Get<Products>(resource, filterQuery, pageQuery);
+                    var parentProductCount = Get<Count>($"{resource}/count", filterQuery);
+                    result.Count = parentProductCount.Total;
+                    var parentProducts = Get<Products>(resource, filterQuery, pageQuery);
 
-                    var productlist = new List<IProduct>();
+                    var productList = new List<IProduct>();
 
-                    foreach (var product in p2.Items.ToArray())
+                    foreach (var product in parentProducts.Items.ToArray())
                     {
-                        productlist.Add(product);
-                        productlist.AddRange(GetVariants(storageId, product));
+                        productList.Add(product);
+                        productList.AddRange(GetVariants(storageId, product));
                     }
                     result.Page = pageQuery.PageNumber;
                     result.Pages = (int)Math.Ceiling((decimal)result.Count / pageQuery.PageSize);
-                    result.List = productlist.ToArray();
+                    result.List = productList.ToArray();
                     break;
                 case ProductView.VariantsOnly:
                     if (productId != null)
                     {
                         resource += $"/{productId}";
-                        var result2 = Get<ProductSingle>(resource, filterQuery)?.Product;
-                        if(result2 != null)
+                        var parentProduct = Get<ProductSingle>(resource, filterQuery)?.Product;
+                        if(parentProduct != null)
                         {
-                            var pr2 = GetVariants(storageId, result2);
-                            result = new PageResponse<IProduct>(pageQuery, pr2);
+                            var variants = GetVariants(storageId, parentProduct);
+                            result = new PageResponse<IProduct>(pageQuery, variants);
                         }
                     }
                     break;
@@ -212,10 +208,9 @@ namespace WeldeRia.MK.ECommerce.WooCommerceLegacy
 
         public IProduct GetProductByEan(string storageId, string ean)
         {
-            var result = GetProducts(storageId, false, ProductView.ProductsOnly, new PageQuery(),
+            return GetProducts(storageId, false, ProductView.ProductsOnly, new PageQuery(),
                     new FilterQuery("Ean", ean))
                 .List.FirstOrDefault();
-            return result;
         }
 
         public bool UpdateProductStock(string storageId, string productId, string variantId, string stockId, decimal stock)
@@ -249,8 +244,7 @@ namespace WeldeRia.MK.ECommerce.WooCommerceLegacy
             {
                 // logowanie na podstawie klucza i hasła
                 var token = Convert.ToBase64String(Encoding.UTF8.GetBytes(consumerKey+ ":" + consumerSecret));
-                var extraHeaderValue = "Basic " + token;
-                return extraHeaderValue;
+                return "Basic " + token;
                 
             }
         }
@@ -335,12 +329,11 @@ namespace WeldeRia.MK.ECommerce.WooCommerceLegacy
 
         private IEnumerable<IProduct> GetVariants(string storageId, Product product)
         {
-            var result = product.Variations.Select(o => new ProductMaterialized(
+            return product.Variations.Select(o => new ProductMaterialized(
                     storageId, Convert.ToString(product.ProductId), Convert.ToString(o.VariationId), "0", o.IsActive,
                     product.Name+" ["+o.Name+"]", o.Code, o.Ean, o.Stock ?? 0,
                     ParseDecimal(o.Price), ParseDecimal(o.SalePrice), true))
                 .ToArray();
-            return result;
         }
 
         private decimal ParseDecimal(string text)

@@ -22,8 +22,8 @@ namespace WeldeRia.MK.ECommerce.WooCommerceLegacy.Model
         public int OrderStatusId {
             get
             {
-                var splits = WooCommerceLegacy.OrderStatus.Repository;
-                var status = splits.FirstOrDefault((s) => s.Code == OrderStatus);
+                var statuses = WooCommerceLegacy.OrderStatus.Repository;
+                var status = statuses.FirstOrDefault((s) => s.Code == OrderStatus);
                 if (status == null)
                     return 0;
 

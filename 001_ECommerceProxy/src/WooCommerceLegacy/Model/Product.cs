@@ -64,7 +64,7 @@ namespace WeldeRia.MK.ECommerce.WooCommerceLegacy.Model
         {
             get
             {
-                return StockQuantity ?? (decimal)0;
+                return StockQuantity ?? 0;
             }
         }
 
@@ -80,7 +80,7 @@ namespace WeldeRia.MK.ECommerce.WooCommerceLegacy.Model
                     System.Globalization.CultureInfo.InvariantCulture, out result))
                     return result;
 
-                return (decimal)0;
+                return 0;
             }
         }
 
@@ -96,7 +96,7 @@ namespace WeldeRia.MK.ECommerce.WooCommerceLegacy.Model
                     System.Globalization.CultureInfo.InvariantCulture, out result))
                     return result;
 
-                return (decimal)0;
+                return 0;
             }
         }
 
