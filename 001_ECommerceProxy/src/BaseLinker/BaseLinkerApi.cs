@@ -606,8 +606,6 @@ namespace WeldeRia.MK.ECommerce.BaseLinker
 
         public bool UpdateProductPrice(string storageId, string productId, string variantId, string stockId, decimal price, decimal vatRate)
         {
-            string method = "updateProductsPrices";
-
             var request = new UpdateProductsPricesRequest();
 
             request.StorageId = storageId;
@@ -622,7 +620,7 @@ namespace WeldeRia.MK.ECommerce.BaseLinker
                 }
             };
 
-            var result = Post<UpdateProductsPricesResponse>(method, request);
+            var result = Post<UpdateProductsPricesResponse>("updateProductsPrices", request);
 
             return result.Status == "SUCCESS" && result.Counter == 1;
         }
@@ -717,14 +715,14 @@ namespace WeldeRia.MK.ECommerce.BaseLinker
                 }
             }
 
-            var get = Post<T>(method, parameters);
+            var result = Post<T>(method, parameters);
 
-            if (useCache && (get as Response)?.Status == "SUCCESS")
+            if (useCache && (result as Response)?.Status == "SUCCESS")
             {
-                memoryCache.Add(new CacheItem(key, get), new CacheItemPolicy() { AbsoluteExpiration = new DateTimeOffset(DateTime.UtcNow.AddHours(4)) });
+                memoryCache.Add(new CacheItem(key, result), new CacheItemPolicy() { AbsoluteExpiration = new DateTimeOffset(DateTime.UtcNow.AddHours(4)) });
             }
 
-            return get;
+            return result;
         }
 
         private T Post<T>(string method, object parameters, string saveResponseToFile = null)
@@ -747,9 +745,7 @@ namespace WeldeRia.MK.ECommerce.BaseLinker
                 data.Add("parameters", parameters.WriteObject());
             }
 
-            string content = data.ToString();
-
-            request.WithContent(content);
+            request.WithContent(data.ToString());
 
             return request.GetResponse().ReadObject<T>(saveResponseToFile);
         }

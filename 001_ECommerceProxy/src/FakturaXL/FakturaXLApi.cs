@@ -141,7 +141,7 @@ namespace WeldeRia.MK.ECommerce.FakturaXL
             {
                 throw new InvalidOperationException("Url not set");
             }
-            WebRequest request = WebRequest.Create(Url + "/api/" + resource) as HttpWebRequest;
+            WebRequest request = WebRequest.Create(Url + "/api/" + resource);
 
             request.Method = "POST";
 

@@ -522,18 +522,18 @@ namespace WeldeRia.MK.ECommerce.Shoper
             return Get("currencies", currencyId, currencies);
         }
 
-        T Get<T>(string resource, int optionId, IDictionary<int, T> cache)
+        T Get<T>(string resource, int id, IDictionary<int, T> cache)
         {
-            if (cache.ContainsKey(optionId))
+            if (cache.ContainsKey(id))
             {
-                return cache[optionId];
+                return cache[id];
             }
 
-            using (var response = Get(string.Format("{0}/{1}", resource, optionId)).GetResponse())
+            using (var response = Get(string.Format("{0}/{1}", resource, id)).GetResponse())
             {
                 Throttle(response);
                 var entity = response.ReadObject<T>();
-                cache.Add(optionId, entity);
+                cache.Add(id, entity);
                 return entity;
             }
         }

@@ -126,7 +126,7 @@ namespace WeldeRia.MK.ECommerce.Shopify
             };
 
             response.Page = pageQuery.PageNumber;
-            response.Pages = (int)Math.Ceiling((decimal)orderCount / (decimal)pageQuery.PageSize);
+            response.Pages = (int)Math.Ceiling((decimal)orderCount / pageQuery.PageSize);
 
             return response;
         }
@@ -197,7 +197,7 @@ namespace WeldeRia.MK.ECommerce.Shopify
                 };
 
                 response.Page = pageQuery.PageNumber;
-                response.Pages = (int)Math.Ceiling((decimal)productsCount / (decimal)pageQuery.PageSize);
+                response.Pages = (int)Math.Ceiling((decimal)productsCount / pageQuery.PageSize);
 
                 return response;
             }
