@@ -414,16 +414,16 @@ namespace WeldeRia.MK.ECommerce.FakturaXL.Model
 				XmlSerializerNamespaces ns = new XmlSerializerNamespaces();
 				ns.Add("", "");
 
-				var xsSubmit = new XmlSerializer(input.GetType(), string.Empty);
-				xsSubmit.Serialize(stream, input, ns);
+				var serializer = new XmlSerializer(input.GetType(), string.Empty);
+				serializer.Serialize(stream, input, ns);
 
 				stream.Seek(0, SeekOrigin.Begin);
 				using (StreamReader reader = new StreamReader(stream))
 				{
-					string r = reader.ReadToEnd();
-					if (!String.IsNullOrEmpty(r) && r.Contains("<?xml"))
-						r = r.Remove(0, r.IndexOf("?>", 0) + 2);
-					return r;
+					string xml = reader.ReadToEnd();
+					if (!String.IsNullOrEmpty(xml) && xml.Contains("<?xml"))
+						xml = xml.Remove(0, xml.IndexOf("?>", 0) + 2);
+					return xml;
 				}
 
 			}
@@ -431,14 +431,14 @@ namespace WeldeRia.MK.ECommerce.FakturaXL.Model
 
 		public static T ReadFakturaXLObject<T>(this string input)
 		{
-			using (MemoryStream m = new MemoryStream(Encoding.UTF8.GetBytes(input)))
-				return m.ReadFakturaXLObject<T>();
+			using (MemoryStream stream = new MemoryStream(Encoding.UTF8.GetBytes(input)))
+				return stream.ReadFakturaXLObject<T>();
 		}
 
 		public static T ReadFakturaXLObject<T>(this System.IO.Stream stream)
 		{
-			var xsSubmit = new XmlSerializer(typeof(T), string.Empty);
-			return (T)xsSubmit.Deserialize(stream);
+			var serializer = new XmlSerializer(typeof(T), string.Empty);
+			return (T)serializer.Deserialize(stream);
 		}
 
 		public static T ReadFakturaXLObject<T>(this WebResponse response)
@@ -457,9 +457,9 @@ namespace WeldeRia.MK.ECommerce.FakturaXL.Model
 			{//XML data is not object of type T
 				try
 				{
-					Dokument global = data.ReadFakturaXLObject<Dokument>();
+					Dokument document = data.ReadFakturaXLObject<Dokument>();
 
-					global.SprawdzKod();
+					document.SprawdzKod();
 				}
 				catch (ECommerceException)
 				{
